@@ -2,6 +2,7 @@ using System;
 using System.ComponentModel;
 using System.Diagnostics;
 using System.Linq.Expressions;
+using System.Runtime.CompilerServices;
 
 namespace SetupLib.Mvvm
 {
@@ -35,7 +36,7 @@ namespace SetupLib.Mvvm
             OnPropertyChanged(new PropertyChangedEventArgs(propertyName));
         }
 
-        protected bool SetProperty<T>(ref T fieldReference, T newValue, string propertyName)
+        protected bool SetProperty<T>(ref T fieldReference, T newValue, [CallerMemberName] string propertyName = null)
         {
             return this.SetProperty<T>(ref fieldReference, newValue, true, propertyName);
         }

@@ -60,4 +60,49 @@ namespace SetupLib.Mvvm
             _execute((T)parameter);
         }
     }
+
+    public class RelayCommand : ICommand
+    {
+        readonly Func<bool> _canExecute;
+        readonly Action _execute;
+
+        /// <summary>
+        /// execute is required. canExecute may be null, which means the command is always
+        /// executable.
+        /// </summary>
+        public RelayCommand(Action execute, Func<bool> canExecute)
+        {
+            if (execute == null)
+            {
+                throw new ArgumentNullException("execute");
+            }
+            _execute = execute;
+            _canExecute = canExecute;
+        }
+
+        public event EventHandler CanExecuteChanged
+        {
+            add
+            {
+                if (_canExecute != null)
+                    CommandManager.RequerySuggested += value;
+            }
+            remove
+            {
+                if (_canExecute != null)
+                    CommandManager.RequerySuggested -= value;
+            }
+        }
+
+        [DebuggerStepThrough]
+        public bool CanExecute(object parameter)
+        {
+            return _canExecute == null ? true : _canExecute();
+        }
+
+        public void Execute(object parameter)
+        {
+            _execute();
+        }
+    }
 }
