@@ -1,5 +1,8 @@
 using Microsoft.Tools.WindowsInstallerXml.Bootstrapper;
+using SetupLib;
 using System.Windows.Threading;
+
+[assembly: BootstrapperApplication(typeof(SetupInstaller))]
 
 namespace SetupLib
 {
