@@ -116,7 +116,8 @@ namespace SetupLib
                     {
                         if (string.IsNullOrEmpty(subKeyName) )
                             continue;
-                        if(!subKeyName.Contains("TAP-Windows"))
+                        // Key names ignore case, and Mono's registry gives them in lower case.
+                        if(subKeyName.IndexOf("TAP-Windows", StringComparison.OrdinalIgnoreCase) < 0)
                             continue;
                         using (RegistryKey subKey = regKey.OpenSubKey(subKeyName))
                         {

@@ -61,48 +61,15 @@ namespace SetupLib.Mvvm
         }
     }
 
-    public class RelayCommand : ICommand
+    /// <summary>
+    /// A RelayCommand&lt;T&gt; whose actions take no parameter. canExecute may be null, which
+    /// means the command is always executable.
+    /// </summary>
+    public class RelayCommand : RelayCommand<object>
     {
-        readonly Func<bool> _canExecute;
-        readonly Action _execute;
-
-        /// <summary>
-        /// execute is required. canExecute may be null, which means the command is always
-        /// executable.
-        /// </summary>
         public RelayCommand(Action execute, Func<bool> canExecute)
+            : base(parameter => execute(), canExecute == null ? (Predicate<object>)null : parameter => canExecute())
         {
-            if (execute == null)
-            {
-                throw new ArgumentNullException("execute");
-            }
-            _execute = execute;
-            _canExecute = canExecute;
-        }
-
-        public event EventHandler CanExecuteChanged
-        {
-            add
-            {
-                if (_canExecute != null)
-                    CommandManager.RequerySuggested += value;
-            }
-            remove
-            {
-                if (_canExecute != null)
-                    CommandManager.RequerySuggested -= value;
-            }
-        }
-
-        [DebuggerStepThrough]
-        public bool CanExecute(object parameter)
-        {
-            return _canExecute == null ? true : _canExecute();
-        }
-
-        public void Execute(object parameter)
-        {
-            _execute();
         }
     }
 }
