@@ -22,6 +22,7 @@ namespace BurnHost
         private readonly Dictionary<string, string> variables = new Dictionary<string, string>();
         private readonly BlockingCollection<Action> requests = new BlockingCollection<Action>();
         private readonly PackageState identityState;
+        private bool quit;
 
         public StandInEngine(PackageState identityState)
         {
@@ -35,13 +36,13 @@ namespace BurnHost
         public override object InitializeLifetimeService() => null;
 
         /// <summary>
-        /// The engine thread: runs the requests of the application until Quit.
+        /// The engine thread: runs the requests of the application in turn until Quit's.
         /// </summary>
         public void Run()
         {
-            foreach (var request in requests.GetConsumingEnumerable())
+            while (!quit)
             {
-                request();
+                requests.Take()();
             }
         }
 
@@ -145,8 +146,11 @@ namespace BurnHost
 
         public void Quit(int dwExitCode)
         {
-            ExitCode = dwExitCode;
-            requests.CompleteAdding();
+            requests.Add(() =>
+            {
+                ExitCode = dwExitCode;
+                quit = true;
+            });
         }
 
         // What the setup never reaches does nothing.
