@@ -39,32 +39,44 @@ namespace IdentityService
         /// </summary>
         public void Run(CancellationToken token)
         {
-            while (!token.IsCancellationRequested)
+            var pipe = new NamedPipeServerStream(PipeName, PipeDirection.InOut, NamedPipeServerStream.MaxAllowedServerInstances);
+            try
             {
-                using (var pipe = new NamedPipeServerStream(PipeName, PipeDirection.InOut, 1))
-                using (token.Register(pipe.Dispose))
+                while (!token.IsCancellationRequested)
                 {
-                    try
+                    using (token.Register(pipe.Dispose))
                     {
-                        pipe.WaitForConnection();
-                        // The frame of PipeClient: an Int32 length, then PipeMessage's bytes.
-                        var reader = new BinaryReader(pipe);
-                        var request = PipeMessage.Demarshal(reader.ReadBytes(reader.ReadInt32()));
-                        var reply = PipeMessage.Marshal(Handle(request));
-                        var writer = new BinaryWriter(pipe);
-                        writer.Write(reply.Length);
-                        writer.Write(reply);
-                        writer.Flush();
+                        try
+                        {
+                            pipe.WaitForConnection();
+                            // The frame of PipeClient: an Int32 length, then PipeMessage's bytes.
+                            var reader = new BinaryReader(pipe);
+                            var request = PipeMessage.Demarshal(reader.ReadBytes(reader.ReadInt32()));
+                            var reply = PipeMessage.Marshal(Handle(request));
+                            var writer = new BinaryWriter(pipe);
+                            writer.Write(reply.Length);
+                            writer.Write(reply);
+                            writer.Flush();
+                        }
+                        catch (ObjectDisposedException)
+                        {
+                            return;
+                        }
+                        catch (IOException ex)
+                        {
+                            Console.WriteLine("Connection lost: " + ex.Message);
+                        }
                     }
-                    catch (ObjectDisposedException)
-                    {
-                        return;
-                    }
-                    catch (IOException ex)
-                    {
-                        Console.WriteLine("Connection lost: " + ex.Message);
-                    }
+                    // The next pipe listens before this one closes, so that a client that
+                    // connects in between is not turned away.
+                    var next = new NamedPipeServerStream(PipeName, PipeDirection.InOut, NamedPipeServerStream.MaxAllowedServerInstances);
+                    pipe.Dispose();
+                    pipe = next;
                 }
+            }
+            finally
+            {
+                pipe.Dispose();
             }
         }
 

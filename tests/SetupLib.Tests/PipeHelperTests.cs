@@ -77,7 +77,7 @@ namespace SetupLib.Tests
             var program = Path.Combine(folder, "uidkilltest");
             File.Copy("/bin/sleep", program);
             var process = Process.Start(new ProcessStartInfo(program, "60") { UseShellExecute = false });
-            Assert.True(Processor.IsUidRunning("uidkilltest"));
+            Assert.True(SpinWait.SpinUntil(() => Processor.IsUidRunning("uidkilltest"), 5000));
 
             PipeHelper.KillProcess("uidkilltest");
 
