@@ -58,6 +58,7 @@ namespace SetupLib
         private bool _needShowInstallResult = false;
         private bool _needShowUpdateResult = false;
         private static string IdentityApp = "Identity.exe";
+        private Task _uninstallCleanup;
         
 
         #endregion
@@ -325,8 +326,8 @@ namespace SetupLib
                 else if (_needShowUninstallResult)
                 {
                     // Cleanup of app data, registry and service logs runs in the background, so
-                    // the uninstall result view can appear before it finishes.
-                    Task.Run(() =>
+                    // the uninstall result view can appear before it finishes; Done waits for it.
+                    _uninstallCleanup = Task.Run(() =>
                     {
                         FileHelper.DeleteUidAppDataFolder(Bootstrapper.Engine.StringVariables["LocalAppDataFolder"]);
                         FileHelper.DeleteOldUidAppDataFolder(Bootstrapper.Engine.StringVariables["AppDataFolder"]);
@@ -551,6 +552,7 @@ namespace SetupLib
             get
             {
                 return new RelayCommand<MainWindow>((window) => {
+                    _uninstallCleanup?.Wait();
                     var folder = _lastInstallationFolder;
                     if (string.IsNullOrEmpty(folder))
                     {
@@ -614,7 +616,7 @@ namespace SetupLib
 
         private void SelectInstallFolderExecute()
         {
-            var dlg = new FolderBrowserDialog();
+            using var dlg = new FolderBrowserDialog();
             dlg.SelectedPath = Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles);
             var result = dlg.ShowDialog();
             if (result != System.Windows.Forms.DialogResult.OK)

@@ -33,11 +33,11 @@ namespace SetupLib {
         private bool _ShowTapWindowCheckView;
 
         /// <summary>
-        /// Drops the last five characters of the Program Files path and trims, then appends a fixed
-        /// vendor subfolder. Example: "C:\Program Files (x86)" loses "(x86)" and the trailing space
-        /// is trimmed, leaving "C:\Program Files".
+        /// Drops "(x86)" from the Program Files path and trims, then appends a fixed vendor
+        /// subfolder. Example: "C:\Program Files (x86)" loses "(x86)" and the trailing space is
+        /// trimmed, leaving "C:\Program Files"; a path without "(x86)" stays whole.
         /// </summary>
-        private string _InstallFolder = Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles).Substring(0, Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles).Length - 5).Trim() + "\\Drateto Labs\\UI\\";
+        private string _InstallFolder = Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles).Replace("(x86)", "").Trim() + "\\Drateto Labs\\UI\\";
 
         private bool _IsInstallEnabled;
 
@@ -233,11 +233,14 @@ namespace SetupLib {
                 _firedUninstallSsoPlugin = true;
                 _hasUninstallSsoPlugin = PipeHelper.UninstallSsoPlugin();
             }
-            // Cancel is reported back through the event result. The plugin rollback runs on every
-            // progress event for as long as the flag stays set.
+            // Cancel is reported back through the event result. The plugin rollback runs once,
+            // and only when the plugin was removed, as on close.
             if (PropCancelInstall) {
                 e.Result = Result.Cancel;
-                PipeHelper.UninstallRollbackSsoPlugin();
+                if (_hasUninstallSsoPlugin) {
+                    _hasUninstallSsoPlugin = false;
+                    PipeHelper.UninstallRollbackSsoPlugin();
+                }
             }
 
         }
@@ -337,7 +340,7 @@ namespace SetupLib {
                     return;
                 }
                 Log("Uninstall older Tap-Windows");
-                Processor.Start(tapWindows.uninstallString + " /S");
+                Processor.Start(new System.Diagnostics.ProcessStartInfo(tapWindows.uninstallString, "/S"));
             }
 
         }
@@ -361,8 +364,8 @@ namespace SetupLib {
                     PropShowInstallResultView = true;
                 } else if (_needShowUninstallResult) {
                     // Cleanup of app data, registry and service logs runs in the background. The
-                    // result view is shown without waiting for it.
-                    Task.Run(() => {
+                    // result view is shown without waiting for it; Done waits for it.
+                    _uninstallCleanup = Task.Run(() => {
                         FileHelper.DeleteUidAppDataFolder(Bootstrapper.Engine.StringVariables["AppDataFolder"]);
                         RegistryHelper.DeleteReg();
                         FileHelper.DeleteServiceLog(_lastInstallationFolder);
@@ -539,8 +542,10 @@ namespace SetupLib {
         }
         public ICommand CmmdCloseWindow => new RelayCommand<MainWindow>(CloseWindowExecute, CanExecute);
 
-        private void UninstallDoneExecute(MainWindow window) {
+        private Task _uninstallCleanup;
 
+        private void UninstallDoneExecute(MainWindow window) {
+            _uninstallCleanup?.Wait();
             // The "Res" subfolder is deleted before the install folder itself.
             FileHelper.DeleteDir(Path.Combine(_lastInstallationFolder, "Res"));
             FileHelper.DeleteDir(_lastInstallationFolder);
@@ -576,7 +581,7 @@ namespace SetupLib {
         public ICommand CmmdUninstall => new RelayCommand<MainWindow>(UninstallExecute, CanExecute);
 
         private void SelectInstallFolderExecute() {
-            var dialog = new System.Windows.Forms.FolderBrowserDialog {
+            using var dialog = new System.Windows.Forms.FolderBrowserDialog {
                 SelectedPath = @"C:\"
             };
             if (dialog.ShowDialog() == System.Windows.Forms.DialogResult.OK) {
@@ -596,7 +601,7 @@ namespace SetupLib {
             // Prefers the folder recorded in the registry. Only when that is empty does the path
             // fall back to the chosen or default folder.
             var _UIPath = RegistryHelper.GetLastInstallationByReadingRegistry();
-            string path = Path.Combine(_UIPath, IdentityApp);
+            string path = Path.Combine(_UIPath ?? "", IdentityApp);
             if (string.IsNullOrWhiteSpace(_UIPath)) {
                 if (PropInstallFolder.Equals(Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles))) {
                     path = Path.Combine(PropInstallFolder, @"Drateto Labs\UI\Identity.exe");

@@ -81,10 +81,18 @@ namespace SetupLib
                         {
                             process.CloseMainWindow();
                             // Kill follows CloseMainWindow at once without waiting, so the process
-                            // gets no time to shut down on its own. An exception from Kill leaves
-                            // this method before the callback and Close run.
-                            process.Kill();
+                            // gets no time to shut down on its own. Kill throws when the process
+                            // has already ended or may not be ended; the callback and Close still
+                            // run.
+                            try
+                            {
+                                process.Kill();
+                            }
+                            catch (System.Exception)
+                            {
+                            }
                         }
+                        process.Dispose();
                     }
                 }
             }

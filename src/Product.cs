@@ -23,11 +23,11 @@ namespace SetupLib
             public const string ExePackageName = "Identity.SetupBoot";
 
             /// <summary>
-            /// Drops the last five characters and trims the result, so "C:\Program Files (x86)"
-            /// becomes "C:\Program Files" before the folder name is appended.
+            /// Drops "(x86)" and trims the result, so "C:\Program Files (x86)" becomes
+            /// "C:\Program Files" before the folder name is appended; other paths stay whole.
             /// </summary>
             public static string InstallPath = Path.Combine(
-                Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles).Substring(0, Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles).Length - 5).Trim(),
+                Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles).Replace("(x86)", "").Trim(),
                 ProductFolderName);
         }
 

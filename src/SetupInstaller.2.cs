@@ -36,20 +36,25 @@ namespace SetupLib
                 BootstrapperDispatcher.InvokeShutdown();
             };
 
+            int status = 0;
             if (Command.Display == Display.Full || Command.Display == Display.Passive)
             {
                 window.Show();
                 Dispatcher.Run();
             }
-            else
+            else if (!BootstrapperDispatcher.HasShutdownStarted)
             {
                 // Without a full or passive display, no window is shown and only an uninstall plan
-                // is requested.
+                // is requested, unless the model already shut down. The plan and MainViewModel's
+                // apply run on the engine's thread, so Quit waits for their end.
+                PlanComplete += (sender, e) => { if (e.Status < 0) { status = e.Status; BootstrapperDispatcher.InvokeShutdown(); } };
+                ApplyComplete += (sender, e) => { status = e.Status; BootstrapperDispatcher.InvokeShutdown(); };
                 Engine.Plan(LaunchAction.Uninstall);
+                Dispatcher.Run();
             }
 
-            // The exit code is always 0.
-            Engine.Quit(0);
+            // The exit code is 0, or the status of a silent plan or apply that failed.
+            Engine.Quit(status);
         }
 
         public static SetupInstaller Instance { get; private set; }

@@ -33,18 +33,24 @@ namespace SetupLib
             };
 
             // Without a Full or Passive display, no window is shown and an uninstall plan is
-            // requested directly.
+            // requested directly, unless the model already shut down (an older bundle). The plan
+            // and MainViewModel's apply run on the engine's thread, so Quit waits for their end
+            // and hands on their status.
+            int status = 0;
             if (Command.Display == Display.Full || Command.Display == Display.Passive)
             {
                 window.Show();
                 System.Windows.Threading.Dispatcher.Run();
             }
-            else
+            else if (!BootstrapperDispatcher.HasShutdownStarted)
             {
+                PlanComplete += (sender, e) => { if (e.Status < 0) { status = e.Status; BootstrapperDispatcher.InvokeShutdown(); } };
+                ApplyComplete += (sender, e) => { status = e.Status; BootstrapperDispatcher.InvokeShutdown(); };
                 Engine.Plan(LaunchAction.Uninstall);
+                System.Windows.Threading.Dispatcher.Run();
             }
 
-            this.Engine.Quit(0);
+            this.Engine.Quit(status);
         }
     }
 }
