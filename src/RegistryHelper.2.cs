@@ -67,7 +67,7 @@ namespace SetupLib
 
         public static bool HasInstalledVCRedist15to19x64()
         {
-            RegistryKey regkey = Registry.LocalMachine.OpenSubKey("SOFTWARE\\Microsoft\\DevDiv\\VC\\Servicing\\14.0\\RuntimeMinimum", false);
+            using RegistryKey regkey = Registry.LocalMachine.OpenSubKey("SOFTWARE\\Microsoft\\DevDiv\\VC\\Servicing\\14.0\\RuntimeMinimum", false);
             if (regkey == null)
             {
                 return false;

@@ -157,7 +157,7 @@ namespace SetupLib
         /// </summary>
         public static bool HasInstalledVCRedist15to19x64()
         {
-            RegistryKey subkey = Registry.LocalMachine.OpenSubKey("SOFTWARE\\Microsoft\\DevDiv\\VC\\Servicing\\14.0\\RuntimeMinimum");
+            using RegistryKey subkey = Registry.LocalMachine.OpenSubKey("SOFTWARE\\Microsoft\\DevDiv\\VC\\Servicing\\14.0\\RuntimeMinimum");
             if (subkey == null)
             {
                 return false;
@@ -165,8 +165,8 @@ namespace SetupLib
             else
             {
                 // Compared part by part: 14.30.0 passes, while 14.29.30037 fails because 30037 <
-                // 30040.
-                System.Version Version = new Version(subkey.GetValue(VersionKey, "0").ToString());
+                // 30040. A missing value counts as "0.0".
+                System.Version Version = new Version(subkey.GetValue(VersionKey, "0.0").ToString());
                 // https://learn.microsoft.com/en-us/cpp/windows/latest-supported-vc-redist?view=msvc-170
                 // x64:   https://aka.ms/vs/17/release/vc_redist.x64.exe
                 // x86:   https://aka.ms/vs/17/release/vc_redist.x86.exe

@@ -1,5 +1,6 @@
 using SetupLib.Pipes;
 using System;
+using System.Collections.Generic;
 using System.Security.Cryptography;
 using System.Text;
 using System.Threading.Tasks;
@@ -29,8 +30,14 @@ namespace SetupLib.Tools
                 return;
             }
 
-            pipeClient.SendMessage(new EmptyMessage(MessageType.UninstallRollback));
-            pipeClient.Close();
+            try
+            {
+                pipeClient.SendMessage(new EmptyMessage(MessageType.UninstallRollback));
+            }
+            finally
+            {
+                pipeClient.Close();
+            }
         }
 
         /// <summary>
@@ -45,8 +52,14 @@ namespace SetupLib.Tools
                 return false;
             }
 
-            pipeClient.SendMessage(new EmptyMessage(MessageType.Uninstall));
-            pipeClient.Close();
+            try
+            {
+                pipeClient.SendMessage(new EmptyMessage(MessageType.Uninstall));
+            }
+            finally
+            {
+                pipeClient.Close();
+            }
             return true;
         }
 
@@ -66,11 +79,18 @@ namespace SetupLib.Tools
                 InstallationFolder = installionLocation,
                 Installer = installerFile
             };
-            var receiveMsg = pipeClient.SendMessage(messageBase);
+            IDictionary<string, object> receiveMsg;
+            try
+            {
+                receiveMsg = pipeClient.SendMessage(messageBase);
+            }
+            finally
+            {
+                pipeClient.Close();
+            }
             // The reply type is checked before parsing, because the response constructor requires
             // the Result and Message keys.
             var msgType = (MessageType)Enum.ToObject(typeof(MessageType), receiveMsg["MsgType"]);
-            pipeClient.Close();
             if (msgType != MessageType.UpdateSSOPluginResponse)
             {
                 return false;
