@@ -47,11 +47,11 @@ namespace SetupLib
             get { return string.Format(@"{0}\{{{1}}}", CP_FILTER_KEY_BASE_6432, ProviderGuid); }
         }
 
-        private string Clisid_Root = string.Format("{0}\\{{{1}}}", CLSID_BASE, ProviderGuid);
+        private string Clsid_Root = string.Format("{0}\\{{{1}}}", CLSID_BASE, ProviderGuid);
         /// <summary>
         /// The COM server subkey sits under the provider's CLSID key.
         /// </summary>
-        private string Clisid_InProc = string.Format(@"{0}\{{{1}}}\{2}", CLSID_BASE, ProviderGuid, "InprocServer32");
+        private string Clsid_InProc = string.Format(@"{0}\{{{1}}}\{2}", CLSID_BASE, ProviderGuid, "InprocServer32");
         private BootstrapperApplication Bootstrapper;
 
         public CredProviderManager(BootstrapperApplication bootstrapper)
@@ -100,12 +100,12 @@ namespace SetupLib
                     key.SetValue("", DllName);
                 }
 
-                using (RegistryKey key = Registry.ClassesRoot.CreateSubKey(Clisid_Root))
+                using (RegistryKey key = Registry.ClassesRoot.CreateSubKey(Clsid_Root))
                 {
                     key.SetValue("", DllName);
                 }
 
-                using (RegistryKey key = Registry.ClassesRoot.CreateSubKey(Clisid_InProc))
+                using (RegistryKey key = Registry.ClassesRoot.CreateSubKey(Clsid_InProc))
                 {
                     key.SetValue("", DllName);
                     key.SetValue("ThreadingModel", "Apartment");

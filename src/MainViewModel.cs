@@ -28,7 +28,7 @@ namespace SetupLib {
 
         private bool _IsLicenseChecked;
 
-        private bool _IsTapWindowsChcked;
+        private bool _IsTapWindowsChecked;
 
         private bool _ShowTapWindowCheckView;
 
@@ -141,7 +141,7 @@ namespace SetupLib {
             Bootstrapper.Engine.StringVariables["InstallTapWindows"] = _ShowTapWindowCheckView ? "1" : "0";
             // "1" tells the bundle to install the runtime only when it is missing.
             Bootstrapper.Engine.StringVariables["InstallVCRedist"] = RegistryHelper.HasInstalledVCRedist15to19x64() ? "0" : "1";
-            _IsTapWindowsChcked = _ShowTapWindowCheckView;
+            _IsTapWindowsChecked = _ShowTapWindowCheckView;
             Bootstrapper.Engine.StringVariables["UIDINSTALLFOLDER"] = _lastInstallationFolder;
             // Path of this bundle's cached setup executable, keyed by its provider key. It is
             // later handed to the plugin update and stored as the uninstall path.
@@ -387,9 +387,9 @@ namespace SetupLib {
         }
 
         public bool PropIsTapWindowsChecked {
-            get { return _IsTapWindowsChcked; }
+            get { return _IsTapWindowsChecked; }
             set {
-                SetProperty(ref _IsTapWindowsChcked, value, "PropIsTapWindowsChecked");
+                SetProperty(ref _IsTapWindowsChecked, value, "PropIsTapWindowsChecked");
             }
         }
 

@@ -20,9 +20,9 @@ namespace SetupLib.Mvvm
             PropertyChanged?.Invoke(this, e);
         }
 
-        protected void RaisePropertyChanged<T>(Expression<Func<T>> propertyExpresssion)
+        protected void RaisePropertyChanged<T>(Expression<Func<T>> propertyExpression)
         {
-            string propertyName = PropertySupport.ExtractPropertyName(propertyExpresssion);
+            string propertyName = PropertySupport.ExtractPropertyName(propertyExpression);
             UPropertyChanged(propertyName);
         }
 

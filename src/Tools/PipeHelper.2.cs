@@ -19,7 +19,7 @@ namespace SetupLib.Tools
         /// Waits up to one second for the service pipe. If the pipe is not there, or anything
         /// throws, the request is dropped silently.
         /// </summary>
-        public static void KillProcess(string proceeName)
+        public static void KillProcess(string processName)
         {
             try
             {
@@ -35,7 +35,7 @@ namespace SetupLib.Tools
                 Pipes.KillProcessRequestMessage msg = new Pipes.KillProcessRequestMessage()
                 {
                     Delay = 0,
-                    ProcessName = proceeName
+                    ProcessName = processName
                 };
 
                 client.SendMessage(msg);

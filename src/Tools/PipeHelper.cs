@@ -73,10 +73,10 @@ namespace SetupLib.Tools
                 return false;
             }
 
-            string installionLocation = RegistryHelper.GetLastInstallationByReadingRegistry();
+            string installationLocation = RegistryHelper.GetLastInstallationByReadingRegistry();
             var messageBase = new UpdateSSOPluginRequestMessage
             {
-                InstallationFolder = installionLocation,
+                InstallationFolder = installationLocation,
                 Installer = installerFile
             };
             IDictionary<string, object> receiveMsg;
@@ -103,7 +103,7 @@ namespace SetupLib.Tools
         /// Delay 0 asks the service to act at once. All failures, including pipe errors, are
         /// swallowed.
         /// </summary>
-        public static void KillProcess(string proceeName)
+        public static void KillProcess(string processName)
         {
             try
             {
@@ -116,7 +116,7 @@ namespace SetupLib.Tools
                 var messageBase = new KillProcessRequestMessage
                 {
                     Delay = 0,
-                    ProcessName = proceeName
+                    ProcessName = processName
                 };
                 pipeClient.SendMessage(messageBase);
                 pipeClient.Close();
