@@ -127,17 +127,17 @@ namespace SetupLib
                 File.Delete(ProviderDllPath);
             }
 
-            string nameTemp = "{" + ProviderGuid + "}";
+            string providerKeyName = "{" + ProviderGuid + "}";
 
-            DeleteRegistryKey(Registry.LocalMachine, PROVIDER_KEY_BASE, nameTemp);
+            DeleteRegistryKey(Registry.LocalMachine, PROVIDER_KEY_BASE, providerKeyName);
 
-            DeleteRegistryKey(Registry.LocalMachine, CP_FILTER_KEY_BASE, nameTemp);
+            DeleteRegistryKey(Registry.LocalMachine, CP_FILTER_KEY_BASE, providerKeyName);
 
             // InprocServer32 goes before its parent because DeleteSubKey refuses a key that still
             // has subkeys; missing keys are ignored.
-            DeleteRegistryKey(Registry.ClassesRoot, CLSID_BASE, nameTemp + @"\InprocServer32");
+            DeleteRegistryKey(Registry.ClassesRoot, CLSID_BASE, providerKeyName + @"\InprocServer32");
 
-            DeleteRegistryKey(Registry.ClassesRoot, CLSID_BASE, nameTemp);
+            DeleteRegistryKey(Registry.ClassesRoot, CLSID_BASE, providerKeyName);
         }
 
         /// <summary>

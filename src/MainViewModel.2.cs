@@ -74,7 +74,7 @@ namespace SetupLib
             Bootstrapper.PlanComplete += OnPlanComplete;
             Bootstrapper.ApplyBegin += Bootstrapper_ApplyBegin;
             Bootstrapper.Progress += OnProgress;
-            Bootstrapper.ExecuteProgress += Bootstrapper_ExecuteProgressAsync;
+            Bootstrapper.ExecuteProgress += Bootstrapper_ExecuteProgress;
             Bootstrapper.ExecutePackageBegin += Bootstrapper_ExecutePackageBegin;
             Bootstrapper.ExecuteBegin += Bootstrapper_ExecuteBegin;
             Bootstrapper.ExecuteComplete += Bootstrapper_ExecuteComplete;
@@ -188,7 +188,7 @@ namespace SetupLib
         /// Cancellation is cooperative: setting PropCancelInstall only takes effect on the next
         /// progress callback, where Result.Cancel asks the engine to roll back.
         /// </summary>
-        private void Bootstrapper_ExecuteProgressAsync(object sender, ExecuteProgressEventArgs e)
+        private void Bootstrapper_ExecuteProgress(object sender, ExecuteProgressEventArgs e)
         {
             Log("Bootstrapper_ExecuteProgress: " + e.OverallPercentage.ToString() + ", result = " + e.Result.ToString());
             PropProgress = e.OverallPercentage;

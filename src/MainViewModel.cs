@@ -108,7 +108,7 @@ namespace SetupLib {
             Bootstrapper.PlanComplete += OnPlanComplete;
             Bootstrapper.ApplyBegin += Bootstrapper_ApplyBegin;
             Bootstrapper.Progress += OnProgress;
-            Bootstrapper.ExecuteProgress += Bootstrapper_ExecuteProgressAsync;
+            Bootstrapper.ExecuteProgress += Bootstrapper_ExecuteProgress;
             Bootstrapper.ExecutePackageBegin += Bootstrapper_ExecutePackageBegin;
             Bootstrapper.ExecuteBegin += Bootstrapper_ExecuteBegin;
             Bootstrapper.ExecuteComplete += Bootstrapper_ExecuteComplete;
@@ -224,7 +224,7 @@ namespace SetupLib {
             }
         }
 
-        private void Bootstrapper_ExecuteProgressAsync(object sender, ExecuteProgressEventArgs e) {
+        private void Bootstrapper_ExecuteProgress(object sender, ExecuteProgressEventArgs e) {
             Log("Bootstrapper_ExecuteProgress: " + e.OverallPercentage.ToString() + ", result = " + e.Result.ToString());
             PropProgress = e.OverallPercentage;
             // The plugin is removed once, late in the uninstall (past 80 percent), and only on the
@@ -600,9 +600,9 @@ namespace SetupLib {
         private void StartExecute(MainWindow window) {
             // Prefers the folder recorded in the registry. Only when that is empty does the path
             // fall back to the chosen or default folder.
-            var _UIPath = RegistryHelper.GetLastInstallationByReadingRegistry();
-            string path = Path.Combine(_UIPath ?? "", IdentityApp);
-            if (string.IsNullOrWhiteSpace(_UIPath)) {
+            var uiPath = RegistryHelper.GetLastInstallationByReadingRegistry();
+            string path = Path.Combine(uiPath ?? "", IdentityApp);
+            if (string.IsNullOrWhiteSpace(uiPath)) {
                 if (PropInstallFolder.Equals(Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles))) {
                     path = Path.Combine(PropInstallFolder, @"Drateto Labs\UI\Identity.exe");
                 } else {

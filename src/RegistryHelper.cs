@@ -166,11 +166,11 @@ namespace SetupLib
             {
                 // Compared part by part: 14.30.0 passes, while 14.29.30037 fails because 30037 <
                 // 30040. A missing value counts as "0.0".
-                System.Version Version = new Version(subkey.GetValue(VersionKey, "0.0").ToString());
+                System.Version version = new Version(subkey.GetValue(VersionKey, "0.0").ToString());
                 // https://learn.microsoft.com/en-us/cpp/windows/latest-supported-vc-redist?view=msvc-170
                 // x64:   https://aka.ms/vs/17/release/vc_redist.x64.exe
                 // x86:   https://aka.ms/vs/17/release/vc_redist.x86.exe
-                return Version >= new System.Version("14.29.30040");
+                return version >= new System.Version("14.29.30040");
             }
         }
 

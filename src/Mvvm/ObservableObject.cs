@@ -23,10 +23,10 @@ namespace SetupLib.Mvvm
         protected void RaisePropertyChanged<T>(Expression<Func<T>> propertyExpression)
         {
             string propertyName = PropertySupport.ExtractPropertyName(propertyExpression);
-            UPropertyChanged(propertyName);
+            RaisePropertyChanged(propertyName);
         }
 
-        protected void UPropertyChanged(string propertyName)
+        protected void RaisePropertyChanged(string propertyName)
         {
             OnPropertyChanged(new PropertyChangedEventArgs(propertyName));
         }

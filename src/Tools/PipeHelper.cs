@@ -133,29 +133,29 @@ namespace SetupLib.Tools
         {
             try
             {
-                byte[] bytes = Encoding.UTF8.GetBytes(AppDomain.CurrentDomain.FriendlyName);
-                byte[] bytes2 = Encoding.UTF8.GetBytes(GetInstallerPipeKeys());
-                byte[] array = new byte[12];
+                byte[] data = Encoding.UTF8.GetBytes(AppDomain.CurrentDomain.FriendlyName);
+                byte[] installerKeys = Encoding.UTF8.GetBytes(GetInstallerPipeKeys());
+                byte[] randomData = new byte[12];
                 using (var rng = new RNGCryptoServiceProvider())
                 {
-                    rng.GetBytes(array);
+                    rng.GetBytes(randomData);
                 }
-                byte[] array2 = new byte[bytes2.Length + 12];
-                Array.Copy(bytes2, array2, bytes2.Length);
-                Array.Copy(array, 0, array2, bytes2.Length, 12);
+                byte[] entropy = new byte[installerKeys.Length + 12];
+                Array.Copy(installerKeys, entropy, installerKeys.Length);
+                Array.Copy(randomData, 0, entropy, installerKeys.Length, 12);
                 // Plaintext is this AppDomain's friendly name. Entropy is the installer key
                 // followed by 12 fresh random bytes. LocalMachine scope lets another account on
                 // the same machine unprotect it.
-                byte[] array3 = ProtectedData.Protect(bytes, array2, DataProtectionScope.LocalMachine);
-                byte[] array4 = new byte[array3.Length + 12];
+                byte[] encryptedData = ProtectedData.Protect(data, entropy, DataProtectionScope.LocalMachine);
+                byte[] keys = new byte[encryptedData.Length + 12];
                 // The 12 random bytes are split around the blob: 5 in front, 7 behind. A 200-byte
                 // blob gives 5 + 200 + 7 = 212 bytes, or 424 hex characters.
-                Array.Copy(array, array4, 5);
-                Array.Copy(array3, 0, array4, 5, array3.Length);
-                Array.Copy(array, 5, array4, array3.Length + 5, 7);
+                Array.Copy(randomData, keys, 5);
+                Array.Copy(encryptedData, 0, keys, 5, encryptedData.Length);
+                Array.Copy(randomData, 5, keys, encryptedData.Length + 5, 7);
                 // BitConverter writes uppercase pairs like "0A-FF"; removing the dashes leaves
                 // plain hex.
-                return BitConverter.ToString(array4).Replace("-", string.Empty);
+                return BitConverter.ToString(keys).Replace("-", string.Empty);
             }
             catch (Exception)
             {
