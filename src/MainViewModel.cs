@@ -564,7 +564,7 @@ namespace SetupLib {
         private void UninstallExecute(MainWindow mainWindow) {
             // Runs off the UI thread, so the property change and the callback below are raised
             // from a worker thread.
-            Task.Run(new Action(() => {
+            Task.Run(() => {
                 PropIsUninstallEnabled = false;
                 // If the client is running, uninstall waits for the callback's handler instead of
                 // planning here.
@@ -573,7 +573,7 @@ namespace SetupLib {
                 } else {
                     DoUninstall();
                 }
-            }));
+            });
         }
         public void DoUninstall() {
             Bootstrapper.Engine.Plan(LaunchAction.Uninstall);
@@ -585,7 +585,6 @@ namespace SetupLib {
                 SelectedPath = @"C:\"
             };
             if (dialog.ShowDialog() == System.Windows.Forms.DialogResult.OK) {
-                dialog.SelectedPath.Equals(Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles));
                 PropInstallFolder = Path.Combine(dialog.SelectedPath, "UI");
                 if (dialog.SelectedPath.Equals(Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles))) {
                     Bootstrapper.Engine.StringVariables["UIDINSTALLFOLDER"] = PropInstallFolder;

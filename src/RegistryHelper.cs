@@ -133,7 +133,7 @@ namespace SetupLib
                                     subKey.GetValue("UninstallString", "").ToString();
                                 // A DisplayVersion that Version cannot parse throws. The inner
                                 // catch swallows it and the loop moves to the next subkey.
-                                tapWindows.version = new Version(displayVersion.ToString());
+                                tapWindows.version = new Version(displayVersion);
                                 subKey.Close();
                                 break;
                             }

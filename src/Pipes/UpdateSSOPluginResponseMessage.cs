@@ -49,9 +49,7 @@ namespace SetupLib.Pipes
 
         public override IDictionary<string, object> ToDict()
         {
-            // This relies on the base ToDict returning a Dictionary; any other type makes the "as"
-            // cast null.
-            var dictionary = base.ToDict() as Dictionary<string, object>;
+            var dictionary = base.ToDict();
             dictionary.Add("Result", Result);
             dictionary["Message"] = Message;
             // The indexer overwrites the MsgType the base already added, where Add would throw on
