@@ -187,7 +187,7 @@ namespace SetupLib {
             if (PropNeedShowInstallResult || PropNeedShowUpdateResult) {
                 if (e.PackageId == IdentityApp) {
                     PropProgressText = GetString("us_installing");
-                } else if (e.PackageId == "Tap Windows.exe") {
+                } else if (e.PackageId == "TapWindows.exe") {
                     PropProgressText = GetString("us_installing");
                 }
             } else if (PropNeedShowUninstallResult) {
